@@ -136,8 +136,8 @@ namespace Agilent.BasebandStudio.N5103.Downlink
 
                             BinaryReader br = new BinaryReader(File.OpenText(imageName).BaseStream);
                             long fileLength = br.BaseStream.Length;
-                            // Integer division: a file length not divisible by numChunks leaves
-                            // trailing bytes unsent, while PreSend was given the full length.
+                            // Integer division: the last chunk also takes the bytes it leaves over,
+                            // so all of the length given to PreSend is sent.
                             int chunkLength = (int)fileLength/numChunks;
                             string message = "Downloading " + fileName + " to DRAM...";
                             MessageMonitorModel.PostMessage(new Message(this, message, DateTime.Now, MessageType.LogOnly));
@@ -163,7 +163,7 @@ namespace Agilent.BasebandStudio.N5103.Downlink
                             int idx = 0;
                             for (int i=0; i<numChunks; i++)
                             {
-                                byte[] chunk = br.ReadBytes(chunkLength);
+                                byte[] chunk = br.ReadBytes(i == numChunks-1 ? (int)fileLength-idx : chunkLength);
                                 if (createDramImage)
                                 {
                                     Array.Copy(chunk, 0, dramImage, idx, chunk.Length);
@@ -393,11 +393,11 @@ namespace Agilent.BasebandStudio.N5103.Downlink
         }
 
         /// <summary>
-        /// The argument is ignored; any call requests a stop.
+        /// True requests a stop of the download in progress; false withdraws the request.
         /// </summary>
         public void StopDramDownload (bool val)
         {
-            _stopDramDownload = true;
+            _stopDramDownload = val;
         }
 
         /// <summary>

@@ -95,7 +95,7 @@ namespace Agilent.BasebandStudio.N5103.Downlink
 		/// <summary>
 		/// Default matches 16-bit samples at the smallest word size; controllers recompute it.
 		/// </summary>
-		private int _numberOfCarriersAllowed = 7;
+		private int _numberOfCarriersAllowed = 3;
 		private int _numberOfCarriersEnabled = 0;
         private bool _operatingState = false;
         private int _outputSampleWidth = 16;
