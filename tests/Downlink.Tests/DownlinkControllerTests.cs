@@ -276,11 +276,13 @@ namespace Agilent.BasebandStudio.N5103.Tests
         public void J11_StopAndStoppedDownload()
         {
             bool stop = false;
+            ManualResetEvent downloading = new ManualResetEvent(false);
             MessagePostedHandler onDownloading = (sender, m) =>
             {
                 if (m.GetText() == "Downloading data to DRAM...")
                 {
                     _dl.StopDramDownload(stop);
+                    downloading.Set();
                 }
             };
             MessageMonitorModel.OnMessagePosted += onDownloading;
@@ -292,6 +294,16 @@ namespace Agilent.BasebandStudio.N5103.Tests
                 Assert.True(_hg.IsPlaying());
                 _dl.Stop();
                 Assert.True(Posted("Stop streaming."));
+                Assert.False(_hg.IsPlaying());
+                Assert.False(axc.IsPlaying);
+
+                // A Stop from another thread during the download stops the run that Start ends.
+                Thread start = new Thread(_dl.Start);
+                downloading.Reset();
+                start.Start();
+                downloading.WaitOne();
+                _dl.Stop();
+                start.Join();
                 Assert.False(_hg.IsPlaying());
                 Assert.False(axc.IsPlaying);
 

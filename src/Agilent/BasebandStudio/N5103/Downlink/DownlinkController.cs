@@ -118,9 +118,11 @@ namespace Agilent.BasebandStudio.N5103.Downlink
                 // count.
                 if (File.Exists(useDramImageFile))
                 {
+                    StreamReader sr = null;
+                    BinaryReader br = null;
                     try
                     {
-                        StreamReader sr = new StreamReader(File.OpenRead(useDramImageFile));
+                        sr = new StreamReader(File.OpenRead(useDramImageFile));
                         string useDram_str = sr.ReadLine();
                         string fileName = null;
                         if (useDram_str.IndexOf("Y") != -1)
@@ -134,7 +136,7 @@ namespace Agilent.BasebandStudio.N5103.Downlink
                             // disk image.
                             _builder = null;
 
-                            BinaryReader br = new BinaryReader(File.OpenText(imageName).BaseStream);
+                            br = new BinaryReader(File.OpenText(imageName).BaseStream);
                             long fileLength = br.BaseStream.Length;
                             // Integer division: the last chunk also takes the bytes it leaves over,
                             // so all of the length given to PreSend is sent.
@@ -195,6 +197,11 @@ namespace Agilent.BasebandStudio.N5103.Downlink
                         MessageMonitorModel.PostMessage(new Message(this, e.Message, DateTime.Now, MessageType.LogAndReplayInDialog));
                         _isLoaded = false;
                     }
+                    finally
+                    {
+                        if (sr != null) sr.Close();
+                        if (br != null) br.Close();
+                    }
                 }
 
 
@@ -242,9 +249,9 @@ namespace Agilent.BasebandStudio.N5103.Downlink
                         } 
                         _hgController.ClearDram();
 
-                        if (_builder.NumUmtsFrames() == 0 && OperatingState)
+                        if (_builder.NumUmtsFrames() == 0)
                         {
-                            MessageMonitorModel.PostMessage(
+                            if (OperatingState) MessageMonitorModel.PostMessage(
                                 new Message(this, "No downlink data to send.", DateTime.Now, MessageType.LogOnly));
                         }
                         else
@@ -259,6 +266,7 @@ namespace Agilent.BasebandStudio.N5103.Downlink
                                 {
                                     createDramImage = true;
                                 }
+                                sr.Close();
                             }
 
                             _hgController.ResetCm();
@@ -401,19 +409,23 @@ namespace Agilent.BasebandStudio.N5103.Downlink
         }
 
         /// <summary>
-        /// Resets every run flag so the next Start begins fresh.
+        /// Resets every run flag so the next Start begins fresh. Takes Start's lock, so a Stop
+        /// during a Start waits for it and then stops that run.
         /// </summary>
         public void Stop()
         {
-            StopPlayback();
-            _isPlaying = false;
-            _stopDramDownload = false;
-            _isLoaded = false;
-
-            for (int i=0; i<FrameBuilder.FrameBuilder.MAX_NUM_CARRIERS; i++)
+            lock(this)
             {
-                ACData axc = GetCarrier(i);
-                axc.IsPlaying = false;
+                StopPlayback();
+                _isPlaying = false;
+                _stopDramDownload = false;
+                _isLoaded = false;
+
+                for (int i=0; i<FrameBuilder.FrameBuilder.MAX_NUM_CARRIERS; i++)
+                {
+                    ACData axc = GetCarrier(i);
+                    axc.IsPlaying = false;
+                }
             }
         }
 
