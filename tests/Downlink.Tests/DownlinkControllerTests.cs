@@ -297,7 +297,7 @@ namespace Agilent.BasebandStudio.N5103.Tests
                 Assert.False(_hg.IsPlaying());
                 Assert.False(axc.IsPlaying);
 
-                // A Stop from another thread during the download stops the run that Start ends.
+                // A Stop from another thread during a download waits for that run, then stops it.
                 Thread start = new Thread(_dl.Start);
                 downloading.Reset();
                 start.Start();
