@@ -14,7 +14,7 @@ using Xunit;
 namespace Agilent.BasebandStudio.N5103.Tests
 {
     /// <summary>
-    /// One test a job of the downlink, run as a caller runs it, with the hardware stand-in.
+    /// The downlink, run as a caller runs it, with the hardware stand-in.
     /// </summary>
     public class DownlinkControllerTests : IDisposable
     {
@@ -89,7 +89,7 @@ namespace Agilent.BasebandStudio.N5103.Tests
         }
 
         [Fact]
-        public void J1_NewDownlinkHas24DisabledCarriersAtW1B0()
+        public void NewDownlinkHas24DisabledCarriersAtW1B0()
         {
             for (int i=0; i<24; i++)
             {
@@ -104,7 +104,7 @@ namespace Agilent.BasebandStudio.N5103.Tests
         }
 
         [Fact]
-        public void J2_EnabledCountFollowsRealTogglesOnly()
+        public void EnabledCountFollowsRealTogglesOnly()
         {
             _dl.GetCarrier(0).IsEnabled = true;
             _dl.GetCarrier(0).IsEnabled = true;
@@ -116,7 +116,7 @@ namespace Agilent.BasebandStudio.N5103.Tests
         }
 
         [Fact]
-        public void J3_OutputSampleWidthRecomputesAllowedAndIsChecked()
+        public void OutputSampleWidthRecomputesAllowedAndIsChecked()
         {
             _dl.OutputSampleWidth = 8;
             Assert.Equal(7, _dl.NumberOfCarriersAllowed);
@@ -129,7 +129,7 @@ namespace Agilent.BasebandStudio.N5103.Tests
         }
 
         [Fact]
-        public void J4_FramePackingAndNormalizeAreStoredInTheModel()
+        public void FramePackingAndNormalizeAreStoredInTheModel()
         {
             List<DownlinkParam> changed = new List<DownlinkParam>();
             _dl.ControllerModel.OnModelChanged += (sender, e) => changed.Add(((DownlinkEventArgs)e).GetParam());
@@ -145,7 +145,7 @@ namespace Agilent.BasebandStudio.N5103.Tests
         }
 
         [Fact]
-        public void J5_LineRateChangeRecomputesAllowed()
+        public void LineRateChangeRecomputesAllowed()
         {
             _link.SetLineBitRate(Rate.R1228p8Mbps);
             Assert.Equal(7, _dl.NumberOfCarriersAllowed);
@@ -156,7 +156,7 @@ namespace Agilent.BasebandStudio.N5103.Tests
         }
 
         [Fact]
-        public void J6_PackedStartPacksEnabledCarriersFromW1B0()
+        public void PackedStartPacksEnabledCarriersFromW1B0()
         {
             int wbChanged = 0;
             _dl.OnWBChanged += (sender, e) => wbChanged++;
@@ -181,7 +181,7 @@ namespace Agilent.BasebandStudio.N5103.Tests
         }
 
         [Fact]
-        public void J7_FlexibleStartChecksTheUserAddresses()
+        public void FlexibleStartChecksTheUserAddresses()
         {
             _dl.FramePacking = FramePackingOption.Flexible;
             _dl.OperatingState = true;
@@ -211,7 +211,7 @@ namespace Agilent.BasebandStudio.N5103.Tests
         [InlineData(Rate.R614p4Mbps, 8)]
         [InlineData(Rate.R1228p8Mbps, 16)]
         [InlineData(Rate.R2457p6Mbps, 32)]
-        public void J8_StartBuildsFramesAtTheLineRateAndStreams(Rate rate, int wordSize)
+        public void StartBuildsFramesAtTheLineRateAndStreams(Rate rate, int wordSize)
         {
             _link.SetLineBitRate(rate);
             _dl.FramePacking = FramePackingOption.Flexible;
@@ -242,7 +242,7 @@ namespace Agilent.BasebandStudio.N5103.Tests
         }
 
         [Fact]
-        public void J9_UnlicensedOrUnrecognizedWaveformIsNotDownloaded()
+        public void UnlicensedOrUnrecognizedWaveformIsNotDownloaded()
         {
             _dl.OperatingState = true;
             ACData wcdma = EnableCarrier(0, "a.wfm", 1, 2);
@@ -258,7 +258,7 @@ namespace Agilent.BasebandStudio.N5103.Tests
         }
 
         [Fact]
-        public void J10_OperatingStateStartsAndStopsStreamingOfALoadedRun()
+        public void OperatingStateStartsAndStopsStreamingOfALoadedRun()
         {
             EnableCarrier(0, "a.bin", 1, 2);
             _dl.Start();
@@ -273,7 +273,7 @@ namespace Agilent.BasebandStudio.N5103.Tests
         }
 
         [Fact]
-        public void J11_StopAndStoppedDownload()
+        public void StopAndStoppedDownload()
         {
             bool stop = false;
             ManualResetEvent downloading = new ManualResetEvent(false);
@@ -320,7 +320,7 @@ namespace Agilent.BasebandStudio.N5103.Tests
         }
 
         [Fact]
-        public void J12_CarrierSettingsAreRefusedDuringARun()
+        public void CarrierSettingsAreRefusedDuringARun()
         {
             StartEmptyRun();
             Assert.Throws<ApplicationException>(() => _dl.GetCarrier(0).IsEnabled = true);
@@ -332,7 +332,7 @@ namespace Agilent.BasebandStudio.N5103.Tests
         }
 
         [Fact]
-        public void J13_DramImageIsSentInChunks()
+        public void DramImageIsSentInChunks()
         {
             byte[] image = WriteImage(1001, 3);
             _dl.OperatingState = true;
@@ -342,7 +342,7 @@ namespace Agilent.BasebandStudio.N5103.Tests
         }
 
         [Fact]
-        public void J14_DownloadIsAlsoWrittenToTheDramImageFile()
+        public void DownloadIsAlsoWrittenToTheDramImageFile()
         {
             string imageFile = Path.Combine(_baseDir, "util", "DLDramImage.bin");
             File.WriteAllText(Path.Combine(_baseDir, "CreateDramImage.txt"), "Y\n");
@@ -359,7 +359,7 @@ namespace Agilent.BasebandStudio.N5103.Tests
         }
 
         [Fact]
-        public void J15_SaveAndLoadTheModel()
+        public void SaveAndLoadTheModel()
         {
             string file = Path.Combine(_dir, "downlink.xml");
             ACData axc = _dl.GetCarrier(4);
@@ -388,7 +388,7 @@ namespace Agilent.BasebandStudio.N5103.Tests
         }
 
         [Fact]
-        public void J16_PostedMessagesReachTheListener()
+        public void PostedMessagesReachTheListener()
         {
             StartEmptyRun();
             Assert.Contains(_messages, m => m.GetText() == "Processing waveform data..."
