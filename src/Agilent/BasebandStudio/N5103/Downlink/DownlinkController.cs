@@ -273,7 +273,7 @@ namespace Agilent.BasebandStudio.N5103.Downlink
                             int numUmtsFrames = _builder.NumUmtsFrames();
                             // Each UMTS frame is 38400 words of wordSize bytes, doubled. Example:
                             // wordSize 8 and 2 frames give 8*2*38400*2 = 1228800 bytes.
-                            uint totalByteSize = Convert.ToUInt32(_builder.GetWordSize() * 2 * 38400 * numUmtsFrames);
+                            uint totalByteSize = Convert.ToUInt32(_builder.GetWordSize() * 2 * FrameBuilder.FrameBuilder.BASIC_FRAMES_PER_UMTS_FRAME * numUmtsFrames);
                             _hgController.PreSendDownlinkWaveform(totalByteSize);
 
                             byte[] dramImage = null;
@@ -512,8 +512,8 @@ namespace Agilent.BasebandStudio.N5103.Downlink
             }
 
             // Verify no conflict in W & B.  'taken' is a logical W x B usage array
-            bool[][] taken = new bool[16][];
-            for (int i=0; i<16; i++)
+            bool[][] taken = new bool[FrameBuilder.FrameBuilder.WORDS_PER_BASIC_FRAME][];
+            for (int i=0; i<FrameBuilder.FrameBuilder.WORDS_PER_BASIC_FRAME; i++)
             { 
                 taken[i] = new bool[wordSize];
                 bool value = false;
@@ -804,8 +804,7 @@ namespace Agilent.BasebandStudio.N5103.Downlink
 
         public ACData GetCarrier (int i)
         {
-            // The valid range 0..23 is fixed here and assumes MAX_NUM_CARRIERS is 24.
-            if (i < 0 || i > 23)
+            if (i < 0 || i >= FrameBuilder.FrameBuilder.MAX_NUM_CARRIERS)
             {
                 throw new ArgumentOutOfRangeException("Invalid AxC number.  The AxC number must be in the range of [0,23].");
             }

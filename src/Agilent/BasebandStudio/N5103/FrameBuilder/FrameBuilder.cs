@@ -15,8 +15,8 @@ namespace Agilent.BasebandStudio.N5103.FrameBuilder
     {
         #region Constants
         public const int MAX_NUM_CARRIERS = 24;
-        private const int BASIC_FRAMES_PER_UMTS_FRAME = 38400;
-        private const int WORDS_PER_BASIC_FRAME = 16;
+        public const int BASIC_FRAMES_PER_UMTS_FRAME = 38400;
+        public const int WORDS_PER_BASIC_FRAME = 16;
         #endregion
 
         #region Private data members
