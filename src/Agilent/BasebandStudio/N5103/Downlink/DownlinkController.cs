@@ -84,8 +84,7 @@ namespace Agilent.BasebandStudio.N5103.Downlink
             int enabledAC = 0;
             for (int i=0; i<FrameBuilder.FrameBuilder.MAX_NUM_CARRIERS; i++)
             {
-                bool isEnabled = GetCarrier(i).IsEnabled;
-                if (isEnabled)
+                if (GetCarrier(i).IsEnabled)
                 {
                     enabledAC++;
                 }
