@@ -122,9 +122,9 @@ namespace Agilent.BasebandStudio.N5103.Downlink
                     try
                     {
                         sr = new StreamReader(File.OpenRead(useDramImageFile));
-                        string useDram_str = sr.ReadLine();
+                        string firstLine = sr.ReadLine();
                         string fileName = null;
-                        if (useDram_str.IndexOf("Y") != -1)
+                        if (firstLine.IndexOf("Y") != -1)
                         {
                             useDram = true;
                             fileName = sr.ReadLine();
@@ -152,8 +152,8 @@ namespace Agilent.BasebandStudio.N5103.Downlink
                             if (File.Exists(createDramImageFile))
                             {
                                 sr = new StreamReader(File.OpenRead(createDramImageFile));
-                                useDram_str = sr.ReadLine();
-                                if (useDram_str.IndexOf("Y") != -1)
+                                firstLine = sr.ReadLine();
+                                if (firstLine.IndexOf("Y") != -1)
                                 {
                                     createDramImage = true;
                                 }
